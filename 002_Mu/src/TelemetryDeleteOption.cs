@@ -1,0 +1,22 @@
+using System.ComponentModel;
+using System.Xml.Serialization;
+using PelneFen;
+
+using Mu.View;
+using System.Xml.Schema;
+namespace Mu
+{
+    public enum TelemetryDeleteOption
+    {
+        /// <summary>
+        /// Explicit values keep persisted settings stable if members are reordered.
+        /// </summary>
+        Never = 0, 
+        /// <summary>
+        /// Display label comes from DescriptionAttribute; the member name lacks the space.
+        /// </summary>
+        [Description("Under Threshold")]
+        UnderThreshold = 1, 
+        Always = 2
+    }
+}
