@@ -7,6 +7,41 @@ namespace PelneFen
         private unsafe DaqApi* m_daq;
         private DaqEventHandlerList m_eventHandlers;
         private unsafe al* m_callback;
+        private Module1.EventCallback m_onEvent;
+
+        public unsafe Daq()
+        {
+            this.m_eventHandlers = new DaqEventHandlerList();
+            // The delegate is kept in a field so that it lives as long as the native callback.
+            this.m_onEvent = this.OnEvent;
+            this.m_callback = Module1.NewCallback(this.m_onEvent);
+            this.m_daq = Module1.CreateDaq((dd*)this.m_callback);
+        }
+
+        public unsafe void SetOption(string name, string value)
+        {
+            Module1.SetOption(this.m_daq, name, value);
+        }
+
+        public void SetOption(string name, bool value)
+        {
+            this.SetOption(name, value.ToString());
+        }
+
+        public void SetOption(string name, int value)
+        {
+            this.SetOption(name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        }
+
+        public unsafe void Run()
+        {
+            Module1.Run(this.m_daq);
+        }
+
+        public unsafe void NewTelemetryFileEvent(string path)
+        {
+            Module1.NewTelemetryFileEvent(this.m_daq, path);
+        }
 
         /// <summary>
         /// The key must match the event name the native side sends.

@@ -65,7 +65,7 @@ namespace Mu
                         string updateExe = String.Format(CultureInfo.CurrentCulture, @"{0}\{1}", TempDirectory, file);
 
                         DownloadUpdate(vi.Url, updateExe);
-                        ExecuteInstaller(file);
+                        ExecuteInstaller(updateExe);
                     }
                 }
                 else if (m_verbose)

@@ -63,7 +63,7 @@ namespace Mu
 			this.LogBox.Location = new System.Drawing.Point(12, 301);
 			this.LogBox.Name = "LogBox";
 			this.LogBox.ScrollAlwaysVisible = true;
-			this.LogBox.SelectionMode = System.Windows.Forms.SelectionMode.None;
+			this.LogBox.SelectionMode = System.Windows.Forms.SelectionMode.MultiExtended;
 			this.LogBox.Size = new System.Drawing.Size(649, 238);
 			this.LogBox.TabIndex = 1;
 			// 

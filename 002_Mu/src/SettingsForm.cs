@@ -247,6 +247,8 @@ namespace Mu
 				code();
 
 				bindingManager.ResumeBinding();
+				// Mono's ResumeBinding does not reload the list's items: the binding source is reset.
+				((BindingSource)LogBox.DataSource).ResetBindings(false);
 
 				int visibleItems = LogBox.ClientSize.Height / LogBox.ItemHeight;
 				LogBox.TopIndex = Math.Max(LogBox.Items.Count - visibleItems + 1, 0);

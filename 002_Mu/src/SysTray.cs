@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Timers;
+using Mu.View;
 
 namespace Mu
 {
@@ -52,6 +53,10 @@ namespace Mu
 			logUpdateTimer.Elapsed += OnLogTimerEvent;
 			logUpdateTimer.AutoReset = false;
 			logUpdateTimer.Enabled = false;
+
+			// Set before the handle exists: changed in OnLoad, it makes the handle anew, and the
+			// update check's Invoke can fall between the two.
+			ShowInTaskbar = false;
 		}
 
 		private String GetTrayText()
@@ -122,6 +127,9 @@ namespace Mu
 		{
 			if (m_SettingsForm == null || m_SettingsForm.IsDisposed)
 			{
+				// The timer fills the list only while the window is open: what came before is added here.
+				m_LogList.Clear();
+				m_LogList.AddRange(m_Log);
 				m_SettingsForm = new SettingsForm(m_LogList);
 				m_SettingsForm.Show();
 			}
