@@ -6,9 +6,9 @@ set -e
 cd "$(dirname "$0")"
 [ -f 002_Mu/src/bin/Debug/net48/Mu.exe ] && [ -f stubs/build/libuser32.so ] || ./build.sh
 mkdir -p /tmp/mu-stubs && cp stubs/browser.exe /tmp/mu-stubs/
-key=~/.mono/registry/ClassesRoot/HTTP/shell/open/command
+key=/etc/mono/registry/ClassesRoot/http/shell/open/command  # Mono's HKEY_CLASSES_ROOT\HTTP\...
 mkdir -p "$key"
-echo '<values><value name="" type="string">"/tmp/mu-stubs/browser.exe" "%1"</value></values>' > "$key/values.xml"
+echo '<values><value name="" type="string">&quot;/tmp/mu-stubs/browser.exe&quot; &quot;%1&quot;</value></values>' > "$key/values.xml"
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
 if ! python3 -c 'import socket; socket.create_connection(("127.0.0.1", 8765), 1)' 2>/dev/null; then

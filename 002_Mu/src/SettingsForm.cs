@@ -216,7 +216,7 @@ namespace Mu
 					if (e.ChangedItem.Value.ToString().Length == 0 || !Directory.Exists(e.ChangedItem.Value.ToString()))
 					{
 						MessageBox.Show("Directory does not exist.");
-						e.ChangedItem.PropertyDescriptor.SetValue(SettingsGrid.SelectedObject, e.OldValue);
+						e.ChangedItem.PropertyDescriptor.SetValue(SettingsGrid.SelectedObject, Mu.Properties.Settings.Default.ImportDirectory);
 					}
 					else if (Mu.Properties.Settings.Default.ImportDirectory != e.ChangedItem.Value.ToString())
 					{
@@ -227,7 +227,7 @@ namespace Mu
 					if (e.ChangedItem.Value.ToString().Length == 0)
 					{
 						MessageBox.Show("Invalid Directory");
-						e.ChangedItem.PropertyDescriptor.SetValue(SettingsGrid.SelectedObject, e.OldValue);
+						e.ChangedItem.PropertyDescriptor.SetValue(SettingsGrid.SelectedObject, Mu.Properties.Settings.Default.ExportDirectory);
 					}
 					else if (Mu.Properties.Settings.Default.ExportDirectory != e.ChangedItem.Value.ToString())
 					{
@@ -235,6 +235,9 @@ namespace Mu
 					}
 					break;
 			}
+			// Mono gives the new value as OldValue, hence the setting above, and keeps showing the
+			// refused value until the grid is refreshed.
+			SettingsGrid.Refresh();
 		}
 
 		public void LogUpdated(Action code)

@@ -166,6 +166,7 @@ namespace Mu
 				// Release the icon resource.
 				if (m_Core != null)
 					m_Core.Dispose();
+				m_Core = null;  // Mono's Application.Exit disposes the form twice
 				m_TrayIcon.Dispose();
 			}
 			base.Dispose(disposing);
