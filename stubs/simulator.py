@@ -113,7 +113,7 @@ class Recorder:
 
 
 def stint_name(directory, name=None):
-    return os.path.join(directory, (name or "standingt_standinring " + time.strftime("%Y-%m-%d %H-%M-%S")) + ".ibt")
+    return os.path.join(directory, (name or "standin-gt_standin-ring " + time.strftime("%Y-%m-%d %H-%M-%S")) + ".ibt")
 
 
 def record(args):

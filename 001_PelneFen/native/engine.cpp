@@ -341,6 +341,8 @@ struct DaqApi {
 
     bool needsWork(const fs::path& ibt)
     {
+        std::string stem = ibt.stem().string();
+        if (stem.size() > 8 && stem.compare(stem.size() - 8, 8, "_fastest") == 0) return false;  // a lap extracted here
         fs::path out = exportPath(ibt);
         return (!out.empty() && !fs::exists(out)) || (flag("ExtractFastLap") && !fs::exists(fastLapPath(ibt)));
     }

@@ -164,9 +164,13 @@ namespace Mu
 			if (disposing)
 			{
 				// Release the icon resource.
+				// Mono's Application.Exit disposes the form twice, from the update's thread too.
+				lock (m_TrayMenu)
+				{
 				if (m_Core != null)
 					m_Core.Dispose();
-				m_Core = null;  // Mono's Application.Exit disposes the form twice
+				m_Core = null;
+				}
 				m_TrayIcon.Dispose();
 			}
 			base.Dispose(disposing);
