@@ -170,7 +170,7 @@ namespace Mu.Tests
         {
             Settings.Default.ExportLapThreshold = 2;
             Settings.Default.RemoveImportTelemetry = TelemetryDeleteOption.UnderThreshold;
-            string shortStint = Stint(m_Import, "short", 1), longStint = Stint(m_Import, "long", 3);
+            string shortStint = Stint(m_Import, "short", 1), longStint = Stint(m_Import, "long", 2);
             Start();
             WaitFor(() => Log.Contains("Exported long.ibt") && !File.Exists(shortStint));
             Assert.Contains("Skipped short.ibt: 1 laps, under the threshold of 2", Log);
