@@ -1,6 +1,5 @@
 // PelneFen's native data-acquisition engine: keeps the options Daq sets, watches for the
 // simulator, and exports its telemetry files (.ibt) to CSV or MoTeC i2 logged data (.ld).
-#include <atomic>
 #include <charconv>
 #include <chrono>
 #include <condition_variable>
@@ -11,7 +10,6 @@
 #include <fstream>
 #include <map>
 #include <mutex>
-#include <set>
 #include <stdexcept>
 #include <string>
 #include <thread>
@@ -246,6 +244,13 @@ static void writeCsv(const Ibt& ibt, const fs::path& out, bool english)
     if (!f) throw std::runtime_error("it cannot be written to " + out.string());
 }
 
+static void save(const fs::path& out, const char* data, size_t size)
+{
+    std::ofstream f(out, std::ios::binary);
+    f.write(data, size);
+    if (!f) throw std::runtime_error("it cannot be written to " + out.string());
+}
+
 template <typename T> static void put(std::vector<char>& b, size_t pos, T v) { memcpy(b.data() + pos, &v, sizeof(T)); }
 static void putText(std::vector<char>& b, size_t pos, const std::string& s, size_t len) { memcpy(b.data() + pos, s.data(), std::min(s.size(), len - 1)); }
 
@@ -302,9 +307,7 @@ static void writeLd(const Ibt& ibt, const fs::path& out, bool english)
         putText(b, p + 72, cols[c].unit, 12);
         for (size_t r = 0; r < samples; ++r) put<float>(b, data + r * 4, float(cols[c].get(ibt, int(r))));
     }
-    std::ofstream f(out, std::ios::binary);
-    f.write(b.data(), b.size());
-    if (!f) throw std::runtime_error("it cannot be written to " + out.string());
+    save(out, b.data(), b.size());
 }
 
 // ---- The engine --------------------------------------------------------------------------
@@ -400,9 +403,7 @@ struct DaqApi {
         put<int32_t>(out, 136, 1);
         put<int32_t>(out, 140, b - a);
         fs::path dest = fastLapPath(path);
-        std::ofstream f(dest, std::ios::binary);
-        f.write(out.data(), out.size());
-        if (!f) throw std::runtime_error("it cannot be written to " + dest.string());
+        save(dest, out.data(), out.size());
         char secs[32];
         *std::to_chars(secs, secs + 31, ibt.time(b) - ibt.time(a), std::chars_format::fixed, 3).ptr = 0;
         log("Extracted the fastest lap (" + std::string(secs) + " s) of " + path.filename().string() + " to " + dest.string());
@@ -416,9 +417,8 @@ struct DaqApi {
         size_t e = p + 1;
         while ((e = ibt.info.find('\n', e + 1)) != std::string::npos && e + 1 < ibt.info.size() && isspace((unsigned char)ibt.info[e + 1])) {}
         fs::path dest = fs::path(option("ExportDirectory")) / (path.stem().string() + "_setup.yaml");
-        std::ofstream f(dest, std::ios::binary);
-        f << ibt.info.substr(p + 1, e == std::string::npos ? std::string::npos : e - p);
-        if (!f) throw std::runtime_error("it cannot be written to " + dest.string());
+        std::string setup = ibt.info.substr(p + 1, e == std::string::npos ? std::string::npos : e - p);
+        save(dest, setup.data(), setup.size());
         log("Saved the setup of " + path.filename().string() + " to " + dest.string());
     }
 
