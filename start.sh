@@ -21,4 +21,7 @@ if [ -z "$DISPLAY" ]; then
   trayer --edge top --align right --widthtype pixel --width 64 --heighttype pixel --height 24 & pids+=($!)
 fi
 export MONO_IOMAP=all LD_LIBRARY_PATH="$PWD/stubs/build${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
-mono 002_Mu/src/bin/Debug/net48/Mu.exe "$@"
+rc=0; mono 002_Mu/src/bin/Debug/net48/Mu.exe "$@" || rc=$?
+# Mu restarts itself in a new process after removing a corrupt settings file: the stand-ins stay for it.
+while pgrep -f 'net48/Mu\.exe' >/dev/null; do sleep 1; done
+exit $rc

@@ -175,7 +175,7 @@ namespace Mu
             }
             catch (ConfigurationErrorsException exc)
             {
-                String badFile = ((ConfigurationErrorsException)exc.InnerException).Filename;
+                String badFile = (exc.InnerException as ConfigurationErrorsException ?? exc).Filename;
                 File.Delete(badFile);
                 Application.Restart();
                 Process.GetCurrentProcess().Kill();

@@ -36,10 +36,12 @@ namespace Mu
             try
             {
                 String currentVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
+                // Reading a setting loads the user's settings file, which throws here when it is corrupt.
+                String settingsVersion = Properties.Settings.Default.ApplicationVersion;
             }
             catch (ConfigurationErrorsException exc)
             {
-                String badFile = ((ConfigurationErrorsException)exc.InnerException).Filename;
+                String badFile = (exc.InnerException as ConfigurationErrorsException ?? exc).Filename;
 
                 File.Delete(badFile);
                 Application.Restart();
