@@ -145,7 +145,7 @@ namespace Mu
             Process p = new Process();
             p.StartInfo = psi;
             p.Start();
-            Application.Exit();
+            m_parent.Invoke(new MethodInvoker(Application.Exit));
         }
 
         private void CleanInstall()
