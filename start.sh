@@ -4,7 +4,7 @@
 # where there is no display, Xvfb with a tray (trayer) for the icon.
 set -e
 cd "$(dirname "$0")"
-[ -f 002_Mu/src/bin/Debug/net48/Mu.exe ] && [ -f stubs/build/libuser32.so ] || ./build.sh
+[ -f Mu/src/bin/Debug/net48/Mu.exe ] && [ -f stubs/build/libuser32.so ] || ./build.sh
 mkdir -p /tmp/mu-stubs && cp stubs/browser.exe /tmp/mu-stubs/
 key=/etc/mono/registry/ClassesRoot/http/shell/open/command  # Mono's HKEY_CLASSES_ROOT\HTTP\...
 mkdir -p "$key"
@@ -21,7 +21,7 @@ if [ -z "$DISPLAY" ]; then
   trayer --edge top --align right --widthtype pixel --width 64 --heighttype pixel --height 24 & pids+=($!)
 fi
 export MONO_IOMAP=all LD_LIBRARY_PATH="$PWD/stubs/build${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
-rc=0; mono 002_Mu/src/bin/Debug/net48/Mu.exe "$@" || rc=$?
+rc=0; mono Mu/src/bin/Debug/net48/Mu.exe "$@" || rc=$?
 # Mu restarts itself in a new process after removing a corrupt settings file: the stand-ins stay for it.
 while pgrep -f 'net48/Mu\.exe' >/dev/null; do sleep 1; done
 exit $rc
