@@ -27,17 +27,17 @@ namespace fs = std::filesystem;
 typedef void (*EventFn)(const char* event, const char16_t* data);
 struct DaqApi;
 
-// The base of an event callback; the engine holds it until up() unplugs it.
-struct dd {
+// The base of an event callback; the engine holds it until UnplugCallback().
+struct DaqCallback {
     DaqApi* owner = nullptr;
     virtual void call(const char* event, const char16_t* data) = 0;
-    virtual ~dd() {}
+    virtual ~DaqCallback() {}
 };
 
 // An event callback that calls a function of the managed side.
-struct al : dd {
+struct ManagedCallback : DaqCallback {
     EventFn fn;
-    explicit al(EventFn f) : fn(f) {}
+    explicit ManagedCallback(EventFn f) : fn(f) {}
     void call(const char* event, const char16_t* data) override { fn(event, data); }
 };
 
@@ -317,7 +317,7 @@ struct DaqApi {
     std::condition_variable cv;
     std::map<std::string, std::string> options;
     std::map<std::string, std::pair<uintmax_t, int>> pending;  // path -> size seen, times unchanged
-    dd* cb = nullptr;
+    DaqCallback* cb = nullptr;
     std::thread worker;
     bool stop = false, connected = false;
 
@@ -491,9 +491,9 @@ struct DaqApi {
     }
 };
 
-EXPORT al* NewCallback(EventFn fn) { return new al(fn); }
+EXPORT ManagedCallback* NewCallback(EventFn fn) { return new ManagedCallback(fn); }
 
-EXPORT DaqApi* CreateDaq(dd* callback)
+EXPORT DaqApi* CreateDaq(DaqCallback* callback)
 {
     DaqApi* daq = new DaqApi();
     daq->cb = callback;
@@ -501,7 +501,7 @@ EXPORT DaqApi* CreateDaq(dd* callback)
     return daq;
 }
 
-EXPORT void up(dd* callback)
+EXPORT void UnplugCallback(DaqCallback* callback)
 {
     if (!callback || !callback->owner) return;
     std::lock_guard<std::mutex> l(callback->owner->cbm);
@@ -509,7 +509,7 @@ EXPORT void up(dd* callback)
     callback->owner = nullptr;
 }
 
-EXPORT void DeleteCallback(al* callback) { delete callback; }
+EXPORT void DeleteCallback(ManagedCallback* callback) { delete callback; }
 
 EXPORT void ReleaseDaq(DaqApi* daq)
 {
@@ -520,7 +520,7 @@ EXPORT void ReleaseDaq(DaqApi* daq)
     }
     daq->cv.notify_all();
     if (daq->worker.joinable()) daq->worker.join();
-    up(daq->cb);
+    UnplugCallback(daq->cb);
     delete daq;
 }
 

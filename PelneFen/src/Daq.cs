@@ -6,21 +6,21 @@ namespace PelneFen
     {
         private unsafe DaqApi* m_daq;
         private DaqEventHandlerList m_eventHandlers;
-        private unsafe al* m_callback;
-        private Module1.EventCallback m_onEvent;
+        private unsafe ManagedCallback* m_callback;
+        private NativeMethods.EventCallback m_onEvent;
 
         public unsafe Daq()
         {
             this.m_eventHandlers = new DaqEventHandlerList();
             // The delegate is kept in a field so that it lives as long as the native callback.
             this.m_onEvent = this.OnEvent;
-            this.m_callback = Module1.NewCallback(this.m_onEvent);
-            this.m_daq = Module1.CreateDaq((dd*)this.m_callback);
+            this.m_callback = NativeMethods.NewCallback(this.m_onEvent);
+            this.m_daq = NativeMethods.CreateDaq((DaqCallback*)this.m_callback);
         }
 
         public unsafe void SetOption(string name, string value)
         {
-            Module1.SetOption(this.m_daq, name, value);
+            NativeMethods.SetOption(this.m_daq, name, value);
         }
 
         public void SetOption(string name, bool value)
@@ -35,12 +35,12 @@ namespace PelneFen
 
         public unsafe void Run()
         {
-            Module1.Run(this.m_daq);
+            NativeMethods.Run(this.m_daq);
         }
 
         public unsafe void NewTelemetryFileEvent(string path)
         {
-            Module1.NewTelemetryFileEvent(this.m_daq, path);
+            NativeMethods.NewTelemetryFileEvent(this.m_daq, path);
         }
 
         /// <summary>
@@ -79,10 +79,10 @@ namespace PelneFen
         private unsafe void ReleaseNativeResources()
         {
             if (this.m_callback != null) {
-                Module1.up((dd*)this.m_callback);
-                Module1.delete(this.m_callback);
+                NativeMethods.UnplugCallback((DaqCallback*)this.m_callback);
+                NativeMethods.DeleteCallback(this.m_callback);
             }
-            Module1.ReleaseDaq(this.m_daq);
+            NativeMethods.ReleaseDaq(this.m_daq);
         }
 
         public void Dispose()

@@ -7,15 +7,15 @@ namespace PelneFen
     public struct DaqApi { }
 
     /// <summary>The base of a native event callback.</summary>
-    public struct dd { }
+    public struct DaqCallback { }
 
     /// <summary>A native event callback that calls a managed function.</summary>
-    public struct al { }
+    public struct ManagedCallback { }
 
     /// <summary>
     /// The entry points of the native engine (libPelneFenEngine.so, PelneFenEngine.dll).
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class NativeMethods
     {
         private const string Engine = "PelneFenEngine";
 
@@ -23,17 +23,17 @@ namespace PelneFen
         internal delegate void EventCallback(sbyte* _event, char* _data);
 
         [DllImport(Engine, CallingConvention = CallingConvention.Cdecl)]
-        internal static extern al* NewCallback(EventCallback callback);
+        internal static extern ManagedCallback* NewCallback(EventCallback callback);
 
         [DllImport(Engine, CallingConvention = CallingConvention.Cdecl)]
-        internal static extern DaqApi* CreateDaq(dd* callback);
+        internal static extern DaqApi* CreateDaq(DaqCallback* callback);
 
         /// <summary>Unplugs the callback: no event reaches it once this returns.</summary>
         [DllImport(Engine, CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void up(dd* callback);
+        internal static extern void UnplugCallback(DaqCallback* callback);
 
-        [DllImport(Engine, EntryPoint = "DeleteCallback", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void delete(al* callback);
+        [DllImport(Engine, CallingConvention = CallingConvention.Cdecl)]
+        internal static extern void DeleteCallback(ManagedCallback* callback);
 
         [DllImport(Engine, CallingConvention = CallingConvention.Cdecl)]
         internal static extern void ReleaseDaq(DaqApi* daq);
