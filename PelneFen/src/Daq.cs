@@ -100,14 +100,14 @@ namespace PelneFen
             }
         }
 
-        private unsafe void OnEvent(sbyte* _event, char* _data)
+        private unsafe void OnEvent(sbyte* name, char* data)
         {
             DaqEventHandler handler;
             // Both strings are read up to a terminating null, the name as 8-bit characters and the
             // data as UTF-16. A name other than an event key, or one with no subscriber, is
             // dropped.
-            if ((handler = (DaqEventHandler)this.m_eventHandlers.Get(new string(_event))) != null) {
-                handler(this, new DaqEventArgs(new string(_data)));
+            if ((handler = (DaqEventHandler)this.m_eventHandlers.Get(new string(name))) != null) {
+                handler(this, new DaqEventArgs(new string(data)));
             }
         }
 

@@ -20,7 +20,7 @@ namespace PelneFen
         private const string Engine = "PelneFenEngine";
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        internal delegate void EventCallback(sbyte* _event, char* _data);
+        internal delegate void EventCallback(sbyte* name, char* data);
 
         [DllImport(Engine, CallingConvention = CallingConvention.Cdecl)]
         internal static extern ManagedCallback* NewCallback(EventCallback callback);
