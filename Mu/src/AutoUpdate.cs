@@ -102,11 +102,11 @@ namespace Mu
             using (WebClient client = new WebClient())
             {
                 client.Proxy = null;
-                using (Stream rss = client.OpenRead(Properties.Resources.UpdateManifestUrl))
+                using (Stream stream = client.OpenRead(Properties.Resources.UpdateManifestUrl))
                 {
-                    using (StreamReader srss = new StreamReader(rss))
+                    using (StreamReader reader = new StreamReader(stream))
                     {
-                        return srss.ReadToEnd();
+                        return reader.ReadToEnd();
                     }
                 }
             }
@@ -114,7 +114,6 @@ namespace Mu
 
         private VersionInfo GetLatestVersionInfo(string manifest)
         {
-            VersionInfo rv = new VersionInfo();
             XDocument doc = XDocument.Parse(manifest);
             IEnumerable<VersionInfo> versions = from vi in doc.Descendants("Mu")
                                                 select new VersionInfo
@@ -123,8 +122,7 @@ namespace Mu
                                                     Url = vi.Element("url").Value
                                                 };
 
-            rv = versions.First<VersionInfo>();
-            return rv;
+            return versions.First();
         }
 
         private void DownloadUpdate(string location, string updateExe)

@@ -159,7 +159,7 @@ namespace Mu
 
         private void PlayWavResource(string wav)
         {
-            string file = Assembly.GetExecutingAssembly().GetName().Name.ToString();
+            string file = Assembly.GetExecutingAssembly().GetName().Name;
             Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream(file + ".resources." + wav);
 
             m_SoundPlayer.Stream = s;

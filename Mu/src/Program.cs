@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Configuration;
@@ -35,7 +34,6 @@ namespace Mu
 
             try
             {
-                String currentVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                 // Reading a setting loads the user's settings file, which throws here when it is corrupt.
                 String settingsVersion = Properties.Settings.Default.ApplicationVersion;
             }

@@ -66,10 +66,8 @@ namespace Mu
 
 		private Icon GetTrayIcon()
 		{
-			string iconResource = Assembly.GetExecutingAssembly().GetName().Name.ToString() + ".resources.Mu.ico";
-			Icon _Icon = new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream(iconResource), 40, 40);
-
-			return (_Icon);
+			string iconResource = Assembly.GetExecutingAssembly().GetName().Name + ".resources.Mu.ico";
+			return new Icon(Assembly.GetExecutingAssembly().GetManifestResourceStream(iconResource), 40, 40);
 		}
 
 		private void OnLogEvent(string entry)
@@ -88,8 +86,7 @@ namespace Mu
 		{
 			if (m_SettingsForm != null && !m_SettingsForm.IsDisposed && m_SettingsForm.Visible)
 			{
-				var form = m_SettingsForm;
-				form.LogUpdated(() =>
+				m_SettingsForm.LogUpdated(() =>
 				{
 					m_LogList.Clear();
 					m_LogList.AddRange(m_Log);

@@ -1,9 +1,5 @@
 using System.ComponentModel;
-using System.Xml.Serialization;
-using PelneFen;
 
-using Mu.View;
-using System.Xml.Schema;
 namespace Mu
 {
     public enum TelemetryDeleteOption
