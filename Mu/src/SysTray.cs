@@ -164,9 +164,9 @@ namespace Mu
 				// Mono's Application.Exit disposes the form twice, from the update's thread too.
 				lock (m_TrayMenu)
 				{
-				if (m_Core != null)
-					m_Core.Dispose();
-				m_Core = null;
+					if (m_Core != null)
+						m_Core.Dispose();
+					m_Core = null;
 				}
 				m_TrayIcon.Dispose();
 			}
