@@ -313,18 +313,18 @@ static void writeLd(const Ibt& ibt, const fs::path& out, bool english)
 // ---- The engine --------------------------------------------------------------------------
 
 struct DaqApi {
-    std::mutex m, cbm;
+    std::mutex m, callbackMutex;
     std::condition_variable cv;
     std::map<std::string, std::string> options;
     std::map<std::string, std::pair<uintmax_t, int>> pending;  // path -> size seen, times unchanged
-    DaqCallback* cb = nullptr;
+    DaqCallback* callback = nullptr;
     std::thread worker;
     bool stop = false, connected = false;
 
     void emit(const char* event, const std::string& data)
     {
-        std::lock_guard<std::mutex> l(cbm);
-        if (cb) cb->call(event, utf16(data).c_str());
+        std::lock_guard<std::mutex> l(callbackMutex);
+        if (callback) callback->call(event, utf16(data).c_str());
     }
     void log(const std::string& s) { emit("log", s); }
 
@@ -496,7 +496,7 @@ EXPORT ManagedCallback* NewCallback(EventFn fn) { return new ManagedCallback(fn)
 EXPORT DaqApi* CreateDaq(DaqCallback* callback)
 {
     DaqApi* daq = new DaqApi();
-    daq->cb = callback;
+    daq->callback = callback;
     if (callback) callback->owner = daq;
     return daq;
 }
@@ -504,8 +504,8 @@ EXPORT DaqApi* CreateDaq(DaqCallback* callback)
 EXPORT void UnplugCallback(DaqCallback* callback)
 {
     if (!callback || !callback->owner) return;
-    std::lock_guard<std::mutex> l(callback->owner->cbm);
-    callback->owner->cb = nullptr;
+    std::lock_guard<std::mutex> l(callback->owner->callbackMutex);
+    callback->owner->callback = nullptr;
     callback->owner = nullptr;
 }
 
@@ -520,7 +520,7 @@ EXPORT void ReleaseDaq(DaqApi* daq)
     }
     daq->cv.notify_all();
     if (daq->worker.joinable()) daq->worker.join();
-    UnplugCallback(daq->cb);
+    UnplugCallback(daq->callback);
     delete daq;
 }
 
